@@ -469,9 +469,7 @@ namespace Node
 						mac += (tmpmac << 8);
 						mac += datagram [19];
 						networkID = (datagram [20] << 8) + datagram [21];
-						groupID = datagram [22];
-						// Byte 23 is skipped here although CombineCmd_SetIP writes the group id
-						// into byte 23. In this reply the group is read from byte 22.
+						groupID = datagram [23];
 						internalID = (datagram [24] << 8) + datagram [25];
 						ret = (int)NETRESULT.SUCCESS;
 					}

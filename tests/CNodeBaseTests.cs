@@ -57,6 +57,10 @@ namespace Node.Tests
 			Assert.Equal (Frame (CMD_ID_NODE_MACIPSET, 0, 0, 0, [.. MacBytes, 0x56, 0x78, 0, 9, 0x01, 0x23]),
 				node.CombineCmd_SetIP (SN, Route, Mac, 0x5678, 0x0123, 9));
 			Assert.Equal (Frame (CMD_ID_NODE_MACIPREQ, 0, 0, 0, MacBytes), node.CombineCmd_QurIP (SN, Route, Mac));
+
+			node = new CNodeBase (0, 0);
+			Assert.Equal (0, Handle (node, Frame (CMD_ID_NODE_MACIPACK, 0, 0, 0, [.. MacBytes, 0x12, 0x34, 0, 5, 0x00, 0x42])));
+			Assert.Equal ((Mac, 0x1234, 5, 0x0042), (node.GetMac (), node.GetNetID (), node.GetGroupID (), node.GetNodeID ()));
 		}
 
 		[Fact]
