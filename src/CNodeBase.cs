@@ -350,7 +350,7 @@ namespace Node
 			cmd[17] = (byte)(mac >> 16);
 			cmd[18] = (byte)(mac >> 8);
 			cmd[19] = (byte)(mac);
-			cmd[20] = (byte)MACFlag;
+			cmd[20] = MACFlag;
 
 			cmd[21] = CalculateCheckSum (cmd, 21);
 
@@ -378,7 +378,7 @@ namespace Node
 			CombineCmd_Pre (ref cmd, 14, cmdSN, networkID, route, (byte)groupID,
 				internalID, CMD_ID_NODE.CMD_ID_NODE_ROUTSET);
 
-			cmd[12] = (byte)Route;
+			cmd[12] = Route;
 			cmd[13] = CalculateCheckSum (cmd, 13);
 
 			return cmd;
@@ -407,7 +407,7 @@ namespace Node
 					if (len == 14) {
 						// A plain ACK returns the node's status byte itself as the result, so that
 						// value is mixed in with the NETRESULT codes the caller checks.
-						ret = (datagram[12]);
+						ret = datagram[12];
 					} 
 					break;
 				case CMD_ID_NODE.CMD_ID_NODE_ADDRACK:
@@ -514,7 +514,7 @@ namespace Node
 			cmd[5] = (byte)(netid >> 8);
 			cmd[6] = (byte)(netid);
 			cmd[7] = (byte)route;
-			cmd[8] = (byte)(group);
+			cmd[8] = group;
 			cmd[9] = (byte)(nodeid >> 8);
 			cmd[10] = (byte)(nodeid);
 			cmd[11] = (byte)(cmdid);				
